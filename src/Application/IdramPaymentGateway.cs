@@ -11,7 +11,6 @@ using Hostpanel.Sdk.Plugins;
 using Hostpanel.Sdk.Plugins.Endpoints;
 using Hostpanel.Sdk.Plugins.Enums;
 using Hostpanel.Sdk.Plugins.Payment;
-using Hostpanel.Sdk.Plugins.StoredCredentials;
 
 namespace Renrelia.Hostpanel.Plugins.Idram.Application;
 

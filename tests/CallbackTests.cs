@@ -67,12 +67,15 @@ public class CallbackTests
     }
 
     [Fact]
-    public async Task PreCheckPassesABillNeverPresentedAndRejectsAPaidOne()
+    public async Task ABillNotRecordedIsRejectedAndSoIsAPreCheckForAPaidOne()
     {
         var idram = new Idram();
 
-        Assert.Equal("OK", await idram.CallAsync(Idram.PreCheck(bill: "NEVER")));
+        Assert.Equal("REJECTED", await idram.CallAsync(Idram.PreCheck(amount: "1000.00")));
+        Assert.Equal("REJECTED", await idram.CallAsync(Idram.Confirmation(amount: "1000.00")));
+        Assert.Equal(GatewayPaymentState.Unpaid, (await idram.StatusAsync()).State);
 
+        await idram.PayAsync();
         await idram.CallAsync(Idram.Confirmation());
         Assert.Equal("REJECTED", await idram.CallAsync(Idram.PreCheck()));
     }

@@ -13,6 +13,7 @@ public class PresentingTests
     public async Task PayingAPaidOrderThrows()
     {
         var idram = new Idram();
+        await idram.PayAsync();
         await idram.CallAsync(Idram.Confirmation());
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => idram.PayAsync());

@@ -37,6 +37,7 @@ public class StorageAndWireTests
         await store.SetAsync(IdramStoreKeys.Order(Idram.Order), "{not json", CancellationToken.None);
         Assert.Equal("unknown", (await idram.StatusAsync()).RawStatus);
 
+        await idram.PayAsync();
         await store.SetAsync(IdramStoreKeys.Paid(Idram.Order), "{not json", CancellationToken.None);
         Assert.Equal("REJECTED", await idram.CallAsync(Idram.Confirmation()));
     }

@@ -49,7 +49,7 @@ internal sealed class IdramCallbackProcessor
     /// <summary>
     /// A pre-check is accepted when it names this merchant account and a valid
     /// amount, no confirmation has already been recorded against the bill, and
-    /// the amount matches the recorded order if there is one.
+    /// the amount matches the recorded order.
     /// </summary>
     private async Task<IdramCallbackResult> PreCheckAsync(IReadOnlyDictionary<string, string> form, CancellationToken ct)
     {
@@ -75,10 +75,12 @@ internal sealed class IdramCallbackProcessor
         if (await _ledger.FindAsync(billNo, ct) is not null)
             return IdramCallbackResult.Reject("pre-check for an order that is not payable");
 
-        // A bill missing from the book is not refused. One this runtime never recorded, or one
-        // past retention, passes on account and amount alone.
+        // A bill missing from the book is refused. One this runtime never recorded, or one past
+        // retention, has no amount to hold the payment to.
         var order = await _orders.FindAsync(billNo, ct);
-        if (order is not null && order.AmountMinor != amountMinor)
+        if (order is null)
+            return IdramCallbackResult.Reject("pre-check for an order that is not recorded");
+        if (order.AmountMinor != amountMinor)
             return IdramCallbackResult.Reject("pre-check amount differs from the order");
 
         return IdramCallbackResult.Accept(IdramCallbackVerdict.PreCheckAccepted);
@@ -117,9 +119,12 @@ internal sealed class IdramCallbackProcessor
         if (!IdramAmount.TryParseMinor(amount, "051", out var amountMinor))
             return IdramCallbackResult.Reject("confirmation amount is not a valid amount");
 
-        // A missing order does not block the confirmation; only a recorded order with a different
-        // amount does.
+        // A missing order blocks the confirmation unless the ledger already holds the bill, where
+        // only a replay of the recorded transaction passes; a recorded order with a different
+        // amount blocks it too.
         var order = await _orders.FindAsync(billNo, ct);
+        if (order is null && await _ledger.FindAsync(billNo, ct) is null)
+            return IdramCallbackResult.Reject("confirmation for an order that is not recorded");
         if (order is not null && order.AmountMinor != amountMinor)
             return IdramCallbackResult.Reject("confirmation amount differs from the order");
 

@@ -20,9 +20,9 @@ internal sealed class IdramOrderBook : IIdramOrderBook
     }
 
     /// <summary>
-    /// How long an unresolved order is kept. It exists to bound the store, not
-    /// to decide payability. Resolution is by
-    /// <see cref="ForgetAsync(string, CancellationToken)"/>, not by this clock.
+    /// How long an unresolved order is kept. It exists to bound the store; an
+    /// order past it is no longer payable until the host presents it again.
+    /// Resolution is by <see cref="ForgetAsync(string, CancellationToken)"/>, not by this clock.
     /// </summary>
     public static readonly TimeSpan Retention = PluginStoreLimits.MaxTimeToLive;
 

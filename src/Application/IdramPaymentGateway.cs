@@ -1,8 +1,3 @@
-using System.ComponentModel.DataAnnotations;
-using System.Diagnostics.CodeAnalysis;
-using System.Linq;
-using System.Net.Http;
-using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
@@ -10,7 +5,9 @@ using Hostpanel.Sdk.Base;
 using Hostpanel.Sdk.Plugins;
 using Hostpanel.Sdk.Plugins.Endpoints;
 using Hostpanel.Sdk.Plugins.Enums;
+using Hostpanel.Sdk.Plugins.Host;
 using Hostpanel.Sdk.Plugins.Payment;
+using Hostpanel.Sdk.Plugins.Store;
 
 namespace Renrelia.Hostpanel.Plugins.Idram.Application;
 
@@ -46,10 +43,10 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
     /// <param name="configuration">The effective host configuration (plugin defaults plus the host overrides).</param>
     /// <param name="logger">Diagnostic logger for Idram-specific failures.</param>
     /// <param name="store">Key/value persistence the registered-order book and the paid ledger share.</param>
-    public IdramPaymentGateway(IConfiguration configuration, ILogger<IdramPaymentGateway> logger, global::Hostpanel.Sdk.Plugins.Store.IPluginStore store)
+    public IdramPaymentGateway(IConfiguration configuration, ILogger<IdramPaymentGateway> logger, IPluginStore store)
         : base(PluginId, configuration, logger)
     {
-        System.ArgumentNullException.ThrowIfNull(store);
+        ArgumentNullException.ThrowIfNull(store);
         _logger = logger;
         _orders = new IdramOrderBook(store);
         _ledger = new IdramPaidLedger(store);
@@ -71,7 +68,7 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
     /// <exception cref="System.Threading.Tasks.TaskCanceledException">The operation was cancelled.</exception>
     public async Task<PaymentSession> CreatePaymentAsync(PaymentInstruction instruction, CancellationToken ct)
     {
-        System.ArgumentNullException.ThrowIfNull(instruction);
+        ArgumentNullException.ThrowIfNull(instruction);
         // The form is built before any store access, so a blank or over-long order number, a
         // missing account or a refused payment URL throws before anything is read or registered.
         var form = BuildFormPost(instruction);
@@ -80,7 +77,7 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
         // ledger has already confirmed.
         if (await _ledger.FindAsync(instruction.OrderNumber, ct) is not null)
         {
-            throw new System.InvalidOperationException($"Idram order '{instruction.OrderNumber}' is already paid.");
+            throw new InvalidOperationException($"Idram order '{instruction.OrderNumber}' is already paid.");
         }
         // Registered before the payer can reach Idram, so a pre-check arriving at any moment finds the amount the
         // host charged; re-presenting an order simply restates the authoritative amount.
@@ -103,13 +100,13 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
     /// <exception cref="System.InvalidOperationException">The plugin configuration leaves Idram without an account or an invalid payment URL.</exception>
     internal PaymentFormPost BuildFormPost(PaymentInstruction instruction)
     {
-        System.ArgumentNullException.ThrowIfNull(instruction);
-        System.ArgumentException.ThrowIfNullOrWhiteSpace(instruction.OrderNumber);
+        ArgumentNullException.ThrowIfNull(instruction);
+        ArgumentException.ThrowIfNullOrWhiteSpace(instruction.OrderNumber);
         // Length is counted in UTF-16 characters, so a 64-character order number passes and a
         // 65-character one is refused.
         if (instruction.OrderNumber.Length > MaxBillNoLength)
         {
-            throw new System.ArgumentException($"The order number is longer than {MaxBillNoLength} characters.", nameof(instruction));
+            throw new ArgumentException($"The order number is longer than {MaxBillNoLength} characters.", nameof(instruction));
         }
 
         var recAccount = Require(IdramConfigKeys.RecAccount);
@@ -149,10 +146,10 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
     /// <exception cref="System.OperationCanceledException">The operation was cancelled.</exception>
     public async Task<PluginReply> HandleAsync(PluginCall call, CancellationToken ct)
     {
-        System.ArgumentNullException.ThrowIfNull(call);
+        ArgumentNullException.ThrowIfNull(call);
         // Only the callback area is answered; any other area gets a 403 problem rather than
         // Idram's REJECTED body.
-        if (call.Area != global::Hostpanel.Sdk.Plugins.Enums.PluginArea.Callback)
+        if (call.Area != PluginArea.Callback)
         {
             return PluginReply.Problem(403, "idram_callback_only", null);
         }
@@ -168,7 +165,7 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
         }
         // The status is always 200; the verdict travels only in the body, which Idram reads as OK
         // or REJECTED.
-        return PluginReply.Raw(200, System.Text.Encoding.UTF8.GetBytes(result.ResponseBody), "text/plain; charset=utf-8");
+        return PluginReply.Raw(200, Encoding.UTF8.GetBytes(result.ResponseBody), "text/plain; charset=utf-8");
     }
 
     /// <summary>
@@ -179,9 +176,9 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
     /// <param name="host">The host capability exchange.</param>
     /// <param name="billNo">The Idram bill number the host is asked to read, which is the host's order number.</param>
     /// <param name="ct">Cancels the operation.</param>
-    private async Task RequestOrderReadAsync(global::Hostpanel.Sdk.Plugins.Host.IPluginHostApi host, string billNo, CancellationToken ct)
+    private async Task RequestOrderReadAsync(IPluginHostApi host, string billNo, CancellationToken ct)
     {
-        if (host is not global::Hostpanel.Sdk.Plugins.Host.IPluginHostPaymentApi payment)
+        if (host is not IPluginHostPaymentApi payment)
         {
             return;
         }
@@ -189,7 +186,7 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
         {
             await payment.RequestOrderReadAsync(billNo, ct);
         }
-        catch (System.Exception ex) when (ex is not System.OperationCanceledException)
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
             _logger.LogWarning(ex, "Idram order read request failed for a confirmed payment; the host will read it on its own schedule.");
         }
@@ -208,7 +205,7 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
     /// <exception cref="System.OperationCanceledException">The operation was cancelled.</exception>
     internal async Task<IdramCallbackResult> HandleCallbackAsync(IReadOnlyDictionary<string, string> form, CancellationToken ct)
     {
-        System.ArgumentNullException.ThrowIfNull(form);
+        ArgumentNullException.ThrowIfNull(form);
         // Settings are read directly rather than through Require, so a missing account or secret
         // yields a REJECTED reply instead of an exception.
         var recAccount = GetConfig(IdramConfigKeys.RecAccount);
@@ -244,7 +241,7 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
     /// <exception cref="System.OperationCanceledException">The operation was cancelled.</exception>
     public async Task<GatewayPaymentStatus> GetStatusAsync(string gatewayOrderId, CancellationToken ct)
     {
-        System.ArgumentException.ThrowIfNullOrWhiteSpace(gatewayOrderId);
+        ArgumentException.ThrowIfNullOrWhiteSpace(gatewayOrderId);
         // The ledger is consulted first, so a bill present in both stores reports Paid, with its
         // transaction id and the amount recorded at confirmation.
         var paid = await _ledger.FindAsync(gatewayOrderId, ct);
@@ -270,9 +267,9 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
     /// <exception cref="System.NotSupportedException">Always: Idram offers no refund over its API.</exception>
     public Task<string> RefundAsync(RefundInstruction instruction, CancellationToken ct)
     {
-        System.ArgumentNullException.ThrowIfNull(instruction);
+        ArgumentNullException.ThrowIfNull(instruction);
         _ = ct;
-        throw new System.NotSupportedException("Idram's merchant API has no refund operation. Refund the payer in the Idram merchant cabinet or through Idram support.");
+        throw new NotSupportedException("Idram's merchant API has no refund operation. Refund the payer in the Idram merchant cabinet or through Idram support.");
     }
 
     /// <summary>
@@ -289,7 +286,7 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
             return value;
         }
         // The message names the key, never its value.
-        throw new System.InvalidOperationException("Idram: '" + key + "' setting is required.");
+        throw new InvalidOperationException("Idram: '" + key + "' setting is required.");
     }
 
     /// <summary>
@@ -312,7 +309,7 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
         // never aimed elsewhere.
         if (!IdramPaymentUrl.IsAllowed(configured))
         {
-            throw new System.InvalidOperationException($"Idram: '{IdramConfigKeys.PaymentUrl}' setting must be an absolute https address on an Idram host.");
+            throw new InvalidOperationException($"Idram: '{IdramConfigKeys.PaymentUrl}' setting must be an absolute https address on an Idram host.");
         }
         return configured;
     }
@@ -328,7 +325,7 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
     /// <returns>The description to carry in the form.</returns>
     private static string CleanDescription(string description, string fallback)
     {
-        var builder = new System.Text.StringBuilder();
+        var builder = new StringBuilder();
         var raw = description ?? string.Empty;
         for (var i = 0; i < raw.Length; i++)
         {

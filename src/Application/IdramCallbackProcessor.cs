@@ -40,7 +40,7 @@ internal sealed class IdramCallbackProcessor
         // PrePayment is Idram asking whether an order would be acceptable before
         // it records the payment; PaymentConfirmed is the notification that it
         // was recorded. The precheck flag tells the two apart.
-        if (form.TryGetValue("EDP_PRECHECK", out var preCheck) && string.Equals(preCheck, "YES", StringComparison.OrdinalIgnoreCase))
+        if (form.TryGetValue(IdramFormFields.PreCheck, out var preCheck) && string.Equals(preCheck, IdramFormFields.PreCheckYes, StringComparison.OrdinalIgnoreCase))
             return await PreCheckAsync(form, ct);
 
         return await ConfirmAsync(form, ct);
@@ -55,9 +55,9 @@ internal sealed class IdramCallbackProcessor
     {
         // A pre-check is not checksum-verified here. It is answered from stored state only and
         // never writes to the order book or the ledger.
-        var account = Read(form, "EDP_REC_ACCOUNT");
-        var amount  = Read(form, "EDP_AMOUNT");
-        var billNo  = Read(form, "EDP_BILL_NO");
+        var account = Read(form, IdramFormFields.RecAccount);
+        var amount  = Read(form, IdramFormFields.Amount);
+        var billNo  = Read(form, IdramFormFields.BillNo);
 
         if (account is null || amount is null || billNo is null)
             return IdramCallbackResult.Reject("pre-check is missing a required field");
@@ -67,7 +67,7 @@ internal sealed class IdramCallbackProcessor
 
         // The pre-check and the confirmation parse with the same fixed currency code, so both
         // compare amounts on the same scale.
-        if (!IdramAmount.TryParseMinor(amount, "051", out var amountMinor))
+        if (!IdramAmount.TryParseMinor(amount, IdramPaymentGateway.ArmenianDram, out var amountMinor))
             return IdramCallbackResult.Reject("pre-check amount is not a valid amount");
 
         // The ledger is consulted before the order book because a confirmed bill has already been
@@ -93,13 +93,13 @@ internal sealed class IdramCallbackProcessor
     /// </summary>
     private async Task<IdramCallbackResult> ConfirmAsync(IReadOnlyDictionary<string, string> form, CancellationToken ct)
     {
-        var account = Read(form, "EDP_REC_ACCOUNT");
-        var amount  = Read(form, "EDP_AMOUNT");
-        var billNo  = Read(form, "EDP_BILL_NO");
-        var payer   = Read(form, "EDP_PAYER_ACCOUNT");
-        var transId = Read(form, "EDP_TRANS_ID");
-        var date    = Read(form, "EDP_TRANS_DATE");
-        var sent    = Read(form, "EDP_CHECKSUM");
+        var account = Read(form, IdramFormFields.RecAccount);
+        var amount  = Read(form, IdramFormFields.Amount);
+        var billNo  = Read(form, IdramFormFields.BillNo);
+        var payer   = Read(form, IdramFormFields.PayerAccount);
+        var transId = Read(form, IdramFormFields.TransId);
+        var date    = Read(form, IdramFormFields.TransDate);
+        var sent    = Read(form, IdramFormFields.Checksum);
 
         if (account is null || amount is null || billNo is null
             || payer is null || transId is null || date is null || sent is null)
@@ -116,7 +116,7 @@ internal sealed class IdramCallbackProcessor
         if (!string.Equals(account, _recAccount, StringComparison.Ordinal))
             return IdramCallbackResult.Reject("confirmation names another merchant account");
 
-        if (!IdramAmount.TryParseMinor(amount, "051", out var amountMinor))
+        if (!IdramAmount.TryParseMinor(amount, IdramPaymentGateway.ArmenianDram, out var amountMinor))
             return IdramCallbackResult.Reject("confirmation amount is not a valid amount");
 
         // A missing order blocks the confirmation unless the ledger already holds the bill, where

@@ -302,7 +302,7 @@ public sealed class IdramPaymentGateway : PaymentGatewayBase, IPaymentPlugin, IP
         var configured = GetConfig(IdramConfigKeys.PaymentUrl)?.Trim();
         if (string.IsNullOrEmpty(configured))
         {
-            return "https://banking.idram.am/Payment/GetPayment";
+            return IdramPaymentUrl.Production;
         }
 
         // Anything other than an absolute https address on an Idram host throws, so the form is

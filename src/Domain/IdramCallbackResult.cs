@@ -18,13 +18,13 @@ public sealed record IdramCallbackResult(IdramCallbackVerdict Verdict, string Re
 {
     /// <summary>An acknowledgement whose body never names an order.</summary>
     internal static IdramCallbackResult Accept(IdramCallbackVerdict verdict)
-        => new(verdict, "OK");
+        => new(verdict, IdramFormFields.AcceptBody);
 
     /// <summary>A confirmation that credits the order.</summary>
     internal static IdramCallbackResult Confirm(string billNo)
-        => new(IdramCallbackVerdict.PaymentConfirmed, "OK", BillNo: billNo);
+        => new(IdramCallbackVerdict.PaymentConfirmed, IdramFormFields.AcceptBody, BillNo: billNo);
 
     /// <summary>A refusal Idram will fail the payment on.</summary>
     internal static IdramCallbackResult Reject(string reason)
-        => new(IdramCallbackVerdict.Rejected, "REJECTED", reason);
+        => new(IdramCallbackVerdict.Rejected, IdramFormFields.RejectBody, reason);
 }

@@ -26,7 +26,7 @@ internal sealed class IdramOrderBook : IIdramOrderBook
     /// </summary>
     public static readonly TimeSpan Retention = PluginStoreLimits.MaxTimeToLive;
 
-    public async Task RegisterAsync(string   billNo, long   amountMinor, CancellationToken ct)
+    public async Task RegisterAsync(string billNo, long amountMinor, CancellationToken ct)
     {
         var key   = IdramStoreKeys.Order(billNo);
         var value = IdramStoreCodec.Write(new IdramOrderRecord(billNo, amountMinor));

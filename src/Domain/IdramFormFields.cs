@@ -15,7 +15,7 @@ internal static class IdramFormFields
     /// <summary>The merchant's order number, at most 64 characters.</summary>
     public const string BillNo = "EDP_BILL_NO";
 
-    /// <summary>The checkout language (1 Armenian, 2 English, 3 Russian).</summary>
+    /// <summary>The checkout language (AM Armenian, EN English, RU Russian).</summary>
     public const string Language = "EDP_LANGUAGE";
 
     /// <summary>The order description, at most 255 characters.</summary>
@@ -24,7 +24,7 @@ internal static class IdramFormFields
     /// <summary>The payer's email, sent with the payment form.</summary>
     public const string Email = "EDP_EMAIL";
 
-    /// <summary>Marks a confirmation as one the plugin already approved in the pre-check (<see cref="PreCheckYes"/>).</summary>
+    /// <summary>Marks a callback as the pre-check rather than the confirmation (<see cref="PreCheckYes"/>).</summary>
     public const string PreCheck = "EDP_PRECHECK";
 
     /// <summary>The payer's Idram account.</summary>
@@ -40,7 +40,7 @@ internal static class IdramFormFields
     public const string Checksum = "EDP_CHECKSUM";
 
     /// <summary>
-    /// The value of <see cref="PreCheck"/> on a confirmation the plugin answered YES.
+    /// The value of <see cref="PreCheck"/> on a pre-check.
     /// </summary>
     public const string PreCheckYes = "YES";
 

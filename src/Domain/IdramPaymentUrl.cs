@@ -4,7 +4,7 @@ namespace Renrelia.Hostpanel.Plugins.Idram.Domain;
 /// The URLs a configured bridge endpoint is allowed to name.
 ///
 /// <para>
-/// <see cref="IdramSettings.PaymentUrl"/> is the form the shopper's browser is
+/// <see cref="Infrastructure.Configuration.IdramConfigKeys.PaymentUrl"/> is the form the shopper's browser is
 /// sent to with the bill number, amount and email. Only an endpoint on Idram's
 /// own host is accepted.
 /// </para>

@@ -5,12 +5,12 @@ namespace Renrelia.Hostpanel.Plugins.Idram.Domain.Enums;
 /// </summary>
 internal enum IdramLanguage
 {
-    /// <summary>Checkout in Armenian (wire value <c>1</c>), the default.</summary>
+    /// <summary>Checkout in Armenian (wire code <c>AM</c>), the default.</summary>
     Armenian = 1,
 
-    /// <summary>Checkout in English (wire value <c>2</c>).</summary>
+    /// <summary>Checkout in English (wire code <c>EN</c>).</summary>
     English = 2,
 
-    /// <summary>Checkout in Russian (wire value <c>3</c>).</summary>
+    /// <summary>Checkout in Russian (wire code <c>RU</c>).</summary>
     Russian = 3,
 }

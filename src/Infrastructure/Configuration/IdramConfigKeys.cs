@@ -11,7 +11,7 @@ internal static class IdramConfigKeys
     /// <summary>The shared secret (<c>SECRET_KEY</c>) the callback checksums are verified with. Never logged.</summary>
     public const string SecretKey = "SECRET_KEY";
 
-    /// <summary>The checkout language (<c>EDP_LANGUAGE</c>), one of the wire codes 1–3; Armenian when unset.</summary>
+    /// <summary>The checkout language (<c>EDP_LANGUAGE</c>), one of the wire codes AM, EN or RU; Armenian when unset.</summary>
     public const string Language = "EDP_LANGUAGE";
 
     /// <summary>The payment endpoint the form is posted to; defaults to Idram's payment page when unset.</summary>
